@@ -1,0 +1,64 @@
+/*
+ * Plays weapon sounds on every client. The owner's Weapon_Controller events call a ServerRpc,
+ * which sends a ClientRpc that plays the clip on each copy of this player. The reload event goes
+ * through Shoot_ServerRpc to reloadAudio, and the shoot event goes through Reload_ServerRpc to
+ * shootAudio.
+ */
+using System;
+using Unity.Netcode;
+using UnityEngine;
+
+public class Audio_Controller : NetworkBehaviour
+{
+    [SerializeField] private Weapon_Controller wp;
+
+    [SerializeField] public AudioSource shootAudio;
+    [SerializeField] public AudioSource reloadAudio;
+    private void Start()
+    {
+
+        if (!IsOwner) { return; }
+
+        wp.OnShoot += WP_OnShoot;
+        wp.OnReload += WP_OnReload;
+
+    }
+    private void WP_OnReload(object sender, EventArgs e)
+    {
+        Shoot_ServerRpc();
+    }
+
+    [ServerRpc(RequireOwnership = false)]
+    void Shoot_ServerRpc()
+    {
+        PlayReloadAudio_ClientRpc();
+    }
+
+    [ClientRpc]
+    private void PlayReloadAudio_ClientRpc()
+    {
+        reloadAudio.Play();
+    }
+
+    private void WP_OnShoot(object sender, EventArgs e)
+    {
+        Reload_ServerRpc();
+    }
+
+    [ServerRpc(RequireOwnership = false)]
+    private void Reload_ServerRpc()
+    {
+        // The pitch is picked once on the server, so every client hears the same 0.8–1.2
+        // variation.
+        PlayShootAudio_ClientRpc(UnityEngine.Random.Range(0.8f, 1.2f));
+    }
+
+    [ClientRpc]
+    private void PlayShootAudio_ClientRpc(float x)
+    {
+        Debug.Log("Shoot audio");
+
+        shootAudio.pitch = x;
+        shootAudio.Play();
+    }
+}

@@ -1,0 +1,6 @@
+public enum GameMode
+{
+	NONE,
+	Deathmatch,
+	Team_Deathmatch
+}

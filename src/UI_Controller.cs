@@ -1,0 +1,52 @@
+using TMPro;
+using Unity.Netcode;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class UI_Controller : MonoBehaviour
+{
+	[SerializeField] private GameObject networkHandlerPrefab = default;
+	[SerializeField] private GameObject joinOrHostUI = default;
+	[SerializeField] private GameObject inGameUI = default;
+
+	[SerializeField] private TMP_InputField input = default;
+	[SerializeField] private TMP_Text code = default;
+
+	[SerializeField] private Button host = default;
+	[SerializeField] private Button client = default;
+    private void Awake()
+    {
+        inGameUI.SetActive(false);
+    }
+    private void Start()
+	{
+		host.onClick.AddListener(() =>
+		{
+			ServicesSetup.CreateRelay();
+			ServicesSetup.OnRelayCreate += (object sender, System.EventArgs e) =>
+			{
+				Instantiate(networkHandlerPrefab, Vector3.zero, Quaternion.identity).GetComponent<NetworkObject>().Spawn(false);
+				code.text = ServicesSetup.joinCode;
+				joinOrHostUI.SetActive(false);
+				inGameUI.SetActive(true);
+				Debug.Log(ServicesSetup.joinCode);
+			};
+
+		});
+		client.onClick.AddListener(() =>
+		{
+			ServicesSetup.JoinRelay(input.text);
+            ServicesSetup.OnRelayJoined += (object sender, System.EventArgs e) =>
+            {
+                code.text = ServicesSetup.joinCode;
+                joinOrHostUI.SetActive(false);
+                inGameUI.SetActive(true);
+            };
+        });
+	}
+	private void OnDisable()
+	{
+		client.onClick.RemoveAllListeners();
+		host.onClick.RemoveAllListeners();
+	}
+}
