@@ -161,7 +161,7 @@ public class Health : NetworkBehaviour
         if (IsOwner)
             GameManager.singleton.dedScren.SetActive(true);
 
-        foreach (var item in GetComponentsInChildren<NetworkClientTransform>()) {
+        foreach (var item in GetComponentsInChildren<NetworkClientTransform>(true)) {
             item.Interpolate = false;
         }
     }

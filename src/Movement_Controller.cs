@@ -35,8 +35,8 @@ public class Movement_Controller : NetworkBehaviour
     public LayerMask layerMask;
 
     /// <summary>
-    /// Set in every state by StateUpdate and raised by Jump, so a value written elsewhere lasts at
-    /// most until the next Update.
+    /// Set by StateUpdate in the grounded and airborne states and raised by Jump. While
+    /// wallrunning, Wallrunning sets it when the run starts and raises it every frame.
     /// </summary>
     [HideInInspector] public float _gravity;
 
@@ -169,10 +169,8 @@ public class Movement_Controller : NetworkBehaviour
 
                 jumpTimer += Time.deltaTime;
                 break;
+            // Wallrunning sets and raises _gravity itself.
             case PlayerState.Wallrunning:
-
-                _gravity = 9.81f;
-
                 jumpCount = 1;
                 jumpTimer = 0f;
                 break;
