@@ -132,12 +132,13 @@ public class JobTests
     [Fact]
     public void NoShotWhileSprintingOrEmptyAndNoReloadWhenFull() {
         var output = Play(Hosted("press R", "wait 2", "status", "release R", "press LeftShift", "press W", "press Mouse0", "wait 30",
-            "release LeftShift", "release W", "wait 240", "status"));
+            "status", "release LeftShift", "release W", "wait 240", "status"));
         var p = Status(output);
         Assert.Equal(("30/30", "False"), (p[0]["ammo"], p[0]["reloading"]));
         Assert.DoesNotContain(output, l => l.StartsWith("ReloadAudio"));
+        Assert.Equal(("Sprinting", "30/30"), (p[1]["state"], p[1]["ammo"]));
         Assert.Equal(30, output.Count(l => l == "Shoot audio"));
-        Assert.Equal("0/30", p[1]["ammo"]);
+        Assert.Equal("0/30", p[2]["ammo"]);
     }
 
     [Fact]
