@@ -165,7 +165,6 @@ namespace UnityEngine
 
         public Transform parent => parentTransform;
         public Transform GetChild(int index) => children[index];
-        public int childCount => children.Count;
 
         public void SetParent(Transform p, bool worldPositionStays = true) {
             Vector3 pos = position;
@@ -273,8 +272,6 @@ namespace UnityEngine
             routines.Remove(r);
         }
 
-        public static void Quit() => Send("OnApplicationQuit", m => true);
-
         // Runs what awaits post, once a frame, so an await resumes on a later frame.
         class MainLoopContext : SynchronizationContext
         {
@@ -293,7 +290,7 @@ namespace UnityEngine
 
     public static class Application
     {
-        public static void Quit() => Engine.Quit();
+        public static void Quit() => Engine.Send("OnApplicationQuit", m => true);
     }
 
     public static class Time

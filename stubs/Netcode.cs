@@ -102,7 +102,7 @@ namespace Unity.Netcode
     {
         readonly List<T> items;
         public NetworkList(IEnumerable<T> values = null, NetworkVariableReadPermission readPerm = NetworkVariableReadPermission.Everyone,
-            NetworkVariableWritePermission writePerm = NetworkVariableWritePermission.Server) { items = new List<T>(values ?? new T[0]); }
+            NetworkVariableWritePermission writePerm = NetworkVariableWritePermission.Server) { items = new List<T>(values); }
         public int Count => items.Count;
         public void Add(T item) => items.Add(item);
     }

@@ -1,5 +1,8 @@
 // Stand-in for Unity's physics (UnityEngine): axis-aligned box colliders, raycasts and a rigidbody
 // with mass 1 and no built-in gravity, pushed out of static boxes. Not Unity's code.
+using System.Collections.Generic;
+using System.Linq;
+
 namespace UnityEngine
 {
     public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
@@ -70,7 +73,7 @@ namespace UnityEngine
             return hitInfo.collider != null;
         }
 
-        static System.Collections.Generic.IEnumerable<BoxCollider> Boxes() {
+        static IEnumerable<BoxCollider> Boxes() {
             foreach (var o in Engine.objects)
                 if (o.activeInHierarchy && o.GetComponent<BoxCollider>() is BoxCollider box) yield return box;
         }
@@ -78,11 +81,13 @@ namespace UnityEngine
         // After each FixedUpdate pass: drag, then position, then out of every box with no body.
         internal static void Step() {
             float dt = Time.fixedDeltaTime;
-            foreach (var box in System.Linq.Enumerable.ToList(Boxes())) {
-                var rb = box.GetComponent<Rigidbody>();
-                if (rb == null) continue;
+            foreach (var o in Engine.objects.ToList()) {
+                var rb = o.GetComponent<Rigidbody>();
+                if (!o.activeInHierarchy || rb == null) continue;
                 rb.velocity *= 1 / (1 + rb.drag * dt);
-                box.transform.position += rb.velocity * dt;
+                o.transform.position += rb.velocity * dt;
+                var box = o.GetComponent<BoxCollider>();
+                if (box == null) continue;
                 foreach (var wall in Boxes()) {
                     if (wall.GetComponent<Rigidbody>() != null) continue;
                     int axis = -1;

@@ -25,11 +25,9 @@ namespace Unity.Services.Authentication
     {
         public static AuthenticationService Instance { get; } = new AuthenticationService();
         public event Action SignedIn;
-        public bool IsSignedIn { get; private set; }
 
         public async Task SignInAnonymouslyAsync() {
             await Task.Yield();
-            IsSignedIn = true;
             SignedIn?.Invoke();
         }
     }
