@@ -73,7 +73,8 @@ public class JobTests
         var output = Play("wait 3", "type", "click join", "wait 3", "type NOSUCH", "click join", "wait 3", "status");
         Assert.Contains(output, l => l.Contains("join code '' not found"));
         Assert.Contains(output, l => l.Contains("join code 'NOSUCH' not found"));
-        Assert.Equal(("on", "off"), (Status(output, "ui ")[0]["menu"], Status(output, "ui ")[0]["game"]));
+        var ui = Status(output, "ui ")[0];
+        Assert.Equal(("on", "off"), (ui["menu"], ui["game"]));
     }
 
     [Fact]
