@@ -85,7 +85,7 @@ public class Health : NetworkBehaviour
 
         health.Value -= damage;
 
-        if (health.Value <= 0)
+        if (health.Value <= 0 && !isDead)
             StartCoroutine(DeathRoutine());
 
         regenTimer = 0;

@@ -2,8 +2,8 @@
  * Sets up matches on the server. The host picks Deathmatch or Team_Deathmatch from a UI toggle,
  * and each connecting player gets a colour and team number passed to its Health component. team1
  * and team2 are server-written NetworkLists of client ids that JoinTeam keeps balanced. Only the
- * first instance becomes the persistent singleton, and OnClientConnected reads the mode through
- * it.
+ * first instance becomes the persistent singleton and listens for connections, and
+ * OnClientConnected reads the mode through it.
  */
 using System;
 using System.Collections.Generic;
@@ -22,8 +22,6 @@ public class NetworkHandler : NetworkBehaviour
 
     private void Awake()
     {
-        NetworkManager.Singleton.OnClientConnectedCallback += OnClientConnected;
-
         team1 = new NetworkList<ulong>(new List<ulong>(), NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission.Server);
         team2 = new NetworkList<ulong>(new List<ulong>(), NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission.Server);
 
@@ -31,6 +29,7 @@ public class NetworkHandler : NetworkBehaviour
         {
             singleton = this;
             DontDestroyOnLoad(this);
+            NetworkManager.Singleton.OnClientConnectedCallback += OnClientConnected;
         }
         else
             Destroy(gameObject);

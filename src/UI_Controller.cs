@@ -14,39 +14,46 @@ public class UI_Controller : MonoBehaviour
 
 	[SerializeField] private Button host = default;
 	[SerializeField] private Button client = default;
+
+	private System.EventHandler relayCreated, relayJoined;
     private void Awake()
     {
         inGameUI.SetActive(false);
     }
     private void Start()
 	{
+		// The relay events are static: their handlers are added once here, not on every click.
+		ServicesSetup.OnRelayCreate += relayCreated = (object sender, System.EventArgs e) =>
+		{
+			Instantiate(networkHandlerPrefab, Vector3.zero, Quaternion.identity).GetComponent<NetworkObject>().Spawn(false);
+			code.text = ServicesSetup.joinCode;
+			joinOrHostUI.SetActive(false);
+			inGameUI.SetActive(true);
+			Debug.Log(ServicesSetup.joinCode);
+		};
+        ServicesSetup.OnRelayJoined += relayJoined = (object sender, System.EventArgs e) =>
+        {
+            code.text = ServicesSetup.joinCode;
+            joinOrHostUI.SetActive(false);
+            inGameUI.SetActive(true);
+        };
 		host.onClick.AddListener(() =>
 		{
 			ServicesSetup.CreateRelay();
-			ServicesSetup.OnRelayCreate += (object sender, System.EventArgs e) =>
-			{
-				Instantiate(networkHandlerPrefab, Vector3.zero, Quaternion.identity).GetComponent<NetworkObject>().Spawn(false);
-				code.text = ServicesSetup.joinCode;
-				joinOrHostUI.SetActive(false);
-				inGameUI.SetActive(true);
-				Debug.Log(ServicesSetup.joinCode);
-			};
-
 		});
 		client.onClick.AddListener(() =>
 		{
 			ServicesSetup.JoinRelay(input.text);
-            ServicesSetup.OnRelayJoined += (object sender, System.EventArgs e) =>
-            {
-                code.text = ServicesSetup.joinCode;
-                joinOrHostUI.SetActive(false);
-                inGameUI.SetActive(true);
-            };
         });
 	}
 	private void OnDisable()
 	{
 		client.onClick.RemoveAllListeners();
 		host.onClick.RemoveAllListeners();
+	}
+	private void OnDestroy()
+	{
+		ServicesSetup.OnRelayCreate -= relayCreated;
+		ServicesSetup.OnRelayJoined -= relayJoined;
 	}
 }

@@ -56,6 +56,22 @@ public class JobTests
         var alone = Status(Play(Hosted("status")))[0];
         Assert.Equal("-1", alone["team"]);
         Assert.NotEqual("(1.00, 1.00, 1.00)", alone["colour"]);
+
+        // Host clicked again after the relay failed: one NetworkHandler, the code logged once and
+        // the client put in a team once.
+        string down = Path.Combine(NewRelayDir(), "relay");
+        File.WriteAllText(down, "");
+        using var retry = new Game(down);
+        retry.Send(Host.Prepend("teams on").ToArray());
+        retry.Await("(IOException)");
+        File.Delete(down);
+        retry.Send(Host.Append("status").ToArray());
+        string code = retry.Await(@"code=(\w{6})");
+        PlayIn(down, "wait 3", "type " + code, "click join", "wait 3");
+        var retried = retry.Finish("wait 2", "status");
+        Assert.Single(retried, l => l == code);
+        Assert.Single(retried, l => l.Contains("'player1' has joined team"));
+        Assert.Equal("1", Status(retried, "player 1 ").Single()["team"]);
     }
 
     [Fact]
