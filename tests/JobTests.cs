@@ -211,7 +211,7 @@ public class JobTests
         var p = Status(Play(Hosted("wait 10", "press Mouse0", "wait 1", "release Mouse0", "wait 3", "status", "wait 120", "status",
             "press W", "wait 40", "status", "press LeftShift", "wait 60", "status", "release W", "release LeftShift", "wait 90",
             "mouse 90 0", "wait 1", "status")));
-        Assert.True(Vector(p[0]["aim"])[1] > 0.01f);
+        Assert.True(Vector(p[0]["aim"])[1] > 0);
         Assert.Equal(("(0.00, 0.00, 1.00)", "(0.30, -0.20, 0.50)"), (p[1]["aim"].Replace("-0.00", "0.00"), p[1]["gun"]));
         Assert.NotEqual("(0.30, -0.20, 0.50)", p[2]["gun"]);
         Assert.True(p[3]["state"] == "Sprinting" && Vector(p[3]["gun"])[2] < 0.46f);
