@@ -15,11 +15,18 @@ public class JobTests
     static List<string>[] Match(string[] hostFirst, string[] hostThen, params string[][] clients) {
         string relay = NewRelayDir();
         using var host = new Game(relay);
-        host.Send(hostFirst.Concat(Host).Append("status").ToArray());
-        string code = host.Await(@"code=(\w{6})");
-        var joined = clients.Select(c => PlayIn(relay, new[] { "wait 3", "type " + code, "click join", "wait 3" }.Concat(c).ToArray())).ToList();
+        string code = HostCode(host, hostFirst);
+        var joined = clients.Select(c => PlayIn(relay, Joining(code, c))).ToList();
         return joined.Prepend(host.Finish(hostThen)).ToArray();
     }
+
+    // Plays the host's first commands, hosts and returns the join code that it shows.
+    static string HostCode(Game host, params string[] first) {
+        host.Send(first.Concat(Host).Append("status").ToArray());
+        return host.Await(@"code=(\w{6})");
+    }
+
+    static string[] Joining(string code, params string[] then) => new[] { "wait 3", "type " + code, "click join", "wait 3" }.Concat(then).ToArray();
 
     // The host walks away from the spawn, turns back to the other player's copy and fires.
     static readonly string[] FaceOther = { "press W", "wait 30", "release W", "wait 60", "mouse 180 0", "wait 2" };
@@ -65,9 +72,8 @@ public class JobTests
         retry.Send(Host.Prepend("teams on").ToArray());
         retry.Await("(IOException)");
         File.Delete(down);
-        retry.Send(Host.Append("status").ToArray());
-        string code = retry.Await(@"code=(\w{6})");
-        PlayIn(down, "wait 3", "type " + code, "click join", "wait 3");
+        string code = HostCode(retry);
+        PlayIn(down, Joining(code));
         var retried = retry.Finish("wait 2", "status");
         Assert.Single(retried, l => l == code);
         Assert.Single(retried, l => l.Contains("'player1' has joined team"));
