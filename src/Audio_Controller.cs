@@ -1,8 +1,6 @@
 /*
  * Plays weapon sounds on every client. The owner's Weapon_Controller events call a ServerRpc,
- * which sends a ClientRpc that plays the clip on each copy of this player. The reload event goes
- * through Shoot_ServerRpc to reloadAudio, and the shoot event goes through Reload_ServerRpc to
- * shootAudio.
+ * which sends a ClientRpc that plays the clip on each copy of this player.
  */
 using System;
 using Unity.Netcode;
@@ -25,11 +23,11 @@ public class Audio_Controller : NetworkBehaviour
     }
     private void WP_OnReload(object sender, EventArgs e)
     {
-        Shoot_ServerRpc();
+        Reload_ServerRpc();
     }
 
     [ServerRpc(RequireOwnership = false)]
-    void Shoot_ServerRpc()
+    void Reload_ServerRpc()
     {
         PlayReloadAudio_ClientRpc();
     }
@@ -42,11 +40,11 @@ public class Audio_Controller : NetworkBehaviour
 
     private void WP_OnShoot(object sender, EventArgs e)
     {
-        Reload_ServerRpc();
+        Shoot_ServerRpc();
     }
 
     [ServerRpc(RequireOwnership = false)]
-    private void Reload_ServerRpc()
+    private void Shoot_ServerRpc()
     {
         // The pitch is picked once on the server, so every client hears the same 0.8–1.2
         // variation.
