@@ -50,7 +50,7 @@ public class Wallrunning : MonoBehaviour
 		for (int k = -1; k <= 1; k += 2)
 		{
 			c++;
-			if(_cooldownTimer < 0 && Physics.Raycast(transform.position, orientation.right * (float)k, out mainHit[c], maxWallDistance + 0.5f, layerMask) && mc.state == PlayerState.Airborne)
+			if(_cooldownTimer < 0 && Physics.Raycast(transform.position, orientation.right * k, out mainHit[c], maxWallDistance + 0.5f, layerMask) && mc.state == PlayerState.Airborne)
 			{
 				left = c == 0;
 				StartWallrun();
@@ -87,8 +87,7 @@ public class Wallrunning : MonoBehaviour
 		{
 			normal *= -1;
 		}
-		Vector3 lVelo = rb.velocity;
-        if (lVelo.magnitude > 13 || Mathf.Abs(rb.velocity.y) > 4)
+        if (rb.velocity.magnitude > 13 || Mathf.Abs(rb.velocity.y) > 4)
         {
             if (Vector3.Dot(normal, orientation.forward) > 0)
             {
@@ -174,7 +173,7 @@ public class Wallrunning : MonoBehaviour
 		for (int k = -1; k <= 1; k += 2)
 		{
 			c++;
-			if (Physics.Raycast(transform.position, orientation.right * (float)k, out mainHit[c], maxWallDistance + 0.5f, layerMask))
+			if (Physics.Raycast(transform.position, orientation.right * k, out mainHit[c], maxWallDistance + 0.5f, layerMask))
 			{
 				Check = true;
 			}
