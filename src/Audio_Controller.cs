@@ -52,11 +52,11 @@ public class Audio_Controller : NetworkBehaviour
     }
 
     [ClientRpc]
-    private void PlayShootAudio_ClientRpc(float x)
+    private void PlayShootAudio_ClientRpc(float pitch)
     {
         Debug.Log("Shoot audio");
 
-        shootAudio.pitch = x;
+        shootAudio.pitch = pitch;
         shootAudio.Play();
     }
 }

@@ -21,7 +21,7 @@ public class Health : NetworkBehaviour
 
     [Header("Body color")]
     public Color bodyCol;
-    MeshRenderer[] mat;
+    MeshRenderer[] renderers;
 
     [Header("Blood particles")]
     public GameObject bloodParticles;
@@ -47,7 +47,7 @@ public class Health : NetworkBehaviour
     void Start() {
         color.OnValueChanged += UpdateColor;
 
-        mat = GetComponentsInChildren<MeshRenderer>();
+        renderers = GetComponentsInChildren<MeshRenderer>();
 
         color.OnValueChanged += (Vector3 p, Vector3 c) => {
             bodyCol = new Color(c.x, c.y, c.z, 1f);
@@ -67,7 +67,7 @@ public class Health : NetworkBehaviour
     }
 
     void UpdateColor(Vector3 _prev, Vector3 _n) {
-        foreach (var item in mat) {
+        foreach (var item in renderers) {
             item.material.color = new Color(_n.x, _n.y, _n.z, 1f);
         }
     }

@@ -223,21 +223,21 @@ public class Movement_Controller : NetworkBehaviour
     }
 
     /// <summary>
-    /// Returns an instant velocity change along vector3. projVel is the current velocity along it.
+    /// Returns an instant velocity change along direction. projVel is the current velocity along it.
     /// If that is under MaxAirSpeed, or points away (dot ≤ 0), a push of AirStrafeForce is clamped
     /// so the speed along the direction cannot pass MaxAirSpeed. With MaxAirSpeed 5, AirStrafeForce
     /// 2 and 4.5 already toward it, the push is 0.5. Zero input gives zero.
     /// </summary>
-    private Vector3 AirMovement(Vector3 vector3)
+    private Vector3 AirMovement(Vector3 direction)
     {
 
-        Vector3 projVel = Vector3.Project(GetComponent<Rigidbody>().velocity, vector3);
+        Vector3 projVel = Vector3.Project(GetComponent<Rigidbody>().velocity, direction);
 
-        bool isAway = Vector3.Dot(vector3, projVel) <= 0f;
+        bool isAway = Vector3.Dot(direction, projVel) <= 0f;
 
         if (projVel.magnitude < MaxAirSpeed || isAway)
         {
-            var v = vector3.normalized * AirStrafeForce;
+            var v = direction.normalized * AirStrafeForce;
 
             if (!isAway)
                 v = Vector3.ClampMagnitude(v, MaxAirSpeed - projVel.magnitude);

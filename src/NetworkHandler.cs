@@ -39,11 +39,11 @@ public class NetworkHandler : NetworkBehaviour
     /// With mode NONE the player keeps the all-ones colour and team -1. Deathmatch gives a fully
     /// random colour and also keeps team -1.
     /// </summary>
-    private void OnClientConnected(ulong obj)
+    private void OnClientConnected(ulong clientId)
     {
         if (!IsServer) { return; }
 
-        var _health = NetworkManager.Singleton.ConnectedClients[obj].PlayerObject.GetComponent<Health>();
+        var _health = NetworkManager.Singleton.ConnectedClients[clientId].PlayerObject.GetComponent<Health>();
 
         Vector3 playerColor = Vector3.one;
         int newTeam = -1;
@@ -57,7 +57,7 @@ public class NetworkHandler : NetworkBehaviour
                 break;
             case GameMode.Team_Deathmatch:
 
-                newTeam = singleton.JoinTeam(obj);
+                newTeam = singleton.JoinTeam(clientId);
 
                 // Team 0 gets a first component in 0.7–1 with the others at most 0.5. Team 1 gets
                 // the same pattern with the third component high instead.
@@ -66,7 +66,7 @@ public class NetworkHandler : NetworkBehaviour
                 else
                     playerColor = new Vector3(UnityEngine.Random.Range(0f, 0.5f), UnityEngine.Random.Range(0f, 0.5f), UnityEngine.Random.Range(0.7f, 1f));
 
-                Debug.Log($"'player{obj}' has joined team " + newTeam);
+                Debug.Log($"'player{clientId}' has joined team " + newTeam);
                 break;
         }
 

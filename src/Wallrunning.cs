@@ -168,34 +168,34 @@ public class Wallrunning : MonoBehaviour
 			}
 		}
 
-		bool Check = false;
+		bool wallFound = false;
 		int c = -1;
 		for (int k = -1; k <= 1; k += 2)
 		{
 			c++;
 			if (Physics.Raycast(transform.position, orientation.right * k, out mainHit[c], maxWallDistance + 0.5f, layerMask))
 			{
-				Check = true;
+				wallFound = true;
 			}
 		}
 
 		if (Physics.Raycast(transform.position, Vector3.down, 1 + minHeight) && _jumpTimer < 0)
 		{
-			Check = false;
+			wallFound = false;
 		}
 
-		if (!Check)
+		if (!wallFound)
 		{
 			StopWallrun(false);
 		}
 	}
-	private void StopWallrun(bool check)
+	private void StopWallrun(bool jumpOff)
 	{
 		mc.useChangeState = true;
 		mc.state = PlayerState.Airborne;
 		mc._gravity = 13.53f;
 
-		if (check)
+		if (jumpOff)
 		{
             rb.velocity = new Vector3(rb.velocity.x, 0, rb.velocity.z) + (left ? mainHit[0].normal : mainHit[1].normal) * jumpOffImpulse.x + Vector3.up * jumpOffImpulse.y;
             _cooldownTimer = cooldownTime;

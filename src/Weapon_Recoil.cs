@@ -13,8 +13,8 @@ public class Weapon_Recoil : MonoBehaviour
 
     private void WC_OnShoot(object sender, System.EventArgs e)
     {
-        Recoil m_recoil = wc.current.recoil;
-        Vector3 recoilVal = new Vector3(-Random.Range(m_recoil.range.x * 0.2f, m_recoil.range.x), Random.Range(-m_recoil.range.y, m_recoil.range.y), Random.Range(-m_recoil.range.z, m_recoil.range.z));
+        Recoil recoil = wc.current.recoil;
+        Vector3 recoilVal = new Vector3(-Random.Range(recoil.range.x * 0.2f, recoil.range.x), Random.Range(-recoil.range.y, recoil.range.y), Random.Range(-recoil.range.z, recoil.range.z));
 
         targetRot += recoilVal;
 
@@ -23,10 +23,10 @@ public class Weapon_Recoil : MonoBehaviour
 
 	private void Update()
 	{
-        Recoil m_recoil = wc.current.recoil;
+        Recoil recoil = wc.current.recoil;
 
-        targetRot = Vector3.Lerp(targetRot, Vector3.zero, Time.deltaTime * m_recoil.returnSpeed);
-        currentRot = Vector3.Slerp(currentRot, targetRot, Time.deltaTime * m_recoil.snappiness);
+        targetRot = Vector3.Lerp(targetRot, Vector3.zero, Time.deltaTime * recoil.returnSpeed);
+        currentRot = Vector3.Slerp(currentRot, targetRot, Time.deltaTime * recoil.snappiness);
         transform.localRotation = Quaternion.Euler(currentRot);
     }
 }
