@@ -1,8 +1,8 @@
 using Xunit;
 using static Game;
 
-// One test a job of the game, played through the start, then the rules the jobs rest on.
-public class JobTests
+// One test for each thing the game does, played through the start, then the rules it rests on.
+public class GameTests
 {
     static readonly string[] Host = { "wait 3", "click host", "wait 3" };
     static string[] Hosted(params string[] commands) => Host.Concat(commands).ToArray();
