@@ -14,8 +14,6 @@ public class UI_Controller : MonoBehaviour
 
 	[SerializeField] private Button host = default;
 	[SerializeField] private Button client = default;
-
-	private System.EventHandler relayCreated, relayJoined;
     private void Awake()
     {
         inGameUI.SetActive(false);
@@ -23,20 +21,8 @@ public class UI_Controller : MonoBehaviour
     private void Start()
 	{
 		// The relay events are static: their handlers are added once here, not on every click.
-		ServicesSetup.OnRelayCreate += relayCreated = (object sender, System.EventArgs e) =>
-		{
-			Instantiate(networkHandlerPrefab, Vector3.zero, Quaternion.identity).GetComponent<NetworkObject>().Spawn(false);
-			code.text = ServicesSetup.joinCode;
-			joinOrHostUI.SetActive(false);
-			inGameUI.SetActive(true);
-			Debug.Log(ServicesSetup.joinCode);
-		};
-        ServicesSetup.OnRelayJoined += relayJoined = (object sender, System.EventArgs e) =>
-        {
-            code.text = ServicesSetup.joinCode;
-            joinOrHostUI.SetActive(false);
-            inGameUI.SetActive(true);
-        };
+		ServicesSetup.OnRelayCreate += ServicesSetup_OnRelayCreate;
+		ServicesSetup.OnRelayJoined += ServicesSetup_OnRelayJoined;
 		host.onClick.AddListener(() =>
 		{
 			ServicesSetup.CreateRelay();
@@ -46,6 +32,20 @@ public class UI_Controller : MonoBehaviour
 			ServicesSetup.JoinRelay(input.text);
         });
 	}
+	private void ServicesSetup_OnRelayCreate(object sender, System.EventArgs e)
+	{
+		Instantiate(networkHandlerPrefab, Vector3.zero, Quaternion.identity).GetComponent<NetworkObject>().Spawn(false);
+		code.text = ServicesSetup.joinCode;
+		joinOrHostUI.SetActive(false);
+		inGameUI.SetActive(true);
+		Debug.Log(ServicesSetup.joinCode);
+	}
+	private void ServicesSetup_OnRelayJoined(object sender, System.EventArgs e)
+	{
+		code.text = ServicesSetup.joinCode;
+		joinOrHostUI.SetActive(false);
+		inGameUI.SetActive(true);
+	}
 	private void OnDisable()
 	{
 		client.onClick.RemoveAllListeners();
@@ -53,7 +53,7 @@ public class UI_Controller : MonoBehaviour
 	}
 	private void OnDestroy()
 	{
-		ServicesSetup.OnRelayCreate -= relayCreated;
-		ServicesSetup.OnRelayJoined -= relayJoined;
+		ServicesSetup.OnRelayCreate -= ServicesSetup_OnRelayCreate;
+		ServicesSetup.OnRelayJoined -= ServicesSetup_OnRelayJoined;
 	}
 }
